@@ -286,15 +286,15 @@ namespace KSoTipseBD
 
         /// <summary>
         /// Order matters: the channel must be rebuilt before logging in, because the contract
-        /// requires a session and a new channel starts without one. A login result of 1 is treated
+        /// requires a session and a new channel starts without one. A login result of 0 is treated
         /// as failure.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            // ProgramLogin returns 0 on connection loss or timeout, so a still-unreachable server
-            // passes this check and the following retry is the call that fails.
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // ProgramLogin returns 0 on a refused login and on connection loss or timeout, so a
+            // still-unreachable server fails this check with the reason in g_Txterror.
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
             {
                 throw new COMException(g_Txterror);
             }

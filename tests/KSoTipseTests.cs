@@ -198,5 +198,21 @@ namespace KSoTipseBD.Tests
             client.Dispose();
             Assert.Throws<COMException>(() => app.BuscarFechaServidor());
         }
+
+        [Fact]
+        public void AfterTheServerRestartsTheRetriedCallsReconnectOnce()
+        {
+            KSoTipse lvRecords = Connect(port, "eva");
+            KSoTipse lvNames = Connect(port, "luis");
+            server.Abort();
+            server = Start(port);
+
+            Assert.Equal(1, app.EjecutarSQL(new object[] { "SELECT 1" }, out data, out error));
+            object lvParams = DBNull.Value;
+            Assert.Equal(new object[0], lvRecords.AS_GetRecords("Empleados", 0, out count, 0, "", ref lvParams, ref owner));
+            Assert.Equal(new[] { "ProgramLogin ana", "ana: EjecutarSQL [SELECT 1]", "ProgramLogin eva", "eva: AS_GetRecords Empleados 0 []" }, server.Served);
+            COMException lvError = Assert.Throws<COMException>(() => lvNames.AS_GetProviderNames());
+            Assert.Contains("El tiempo de inactividad ha sido superado", lvError.Message);
+        }
     }
 }
