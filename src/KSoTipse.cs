@@ -29,8 +29,8 @@ namespace KSoTipseBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_host = null;
+        private string g_port = null;
         /// <summary>
         /// Text used for timeout and lost-connection errors where no retry is attempted.
         /// </summary>
@@ -291,7 +291,7 @@ namespace KSoTipseBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returns 0 on a refused login and on connection loss or timeout, so a
             // still-unreachable server fails this check with the reason in g_Txterror.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 0)
@@ -309,12 +309,12 @@ namespace KSoTipseBD
         /// <summary>
         /// Values are stored so InicializaServer can reconnect with the same arguments.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
-            com = new ServiceWrapper<KSoTipseBD.ServiceReference.IKSoTipseWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KSoTipseBD.ServiceReference.IKSoTipseWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

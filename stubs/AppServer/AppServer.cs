@@ -20,10 +20,10 @@ namespace KSoTipseBD.AppServer
         /// </summary>
         public readonly List<string> Served = new List<string>();
 
-        public AppServerHost(string valueA, string valueB) : base(typeof(AppServerService))
+        public AppServerHost(string host, string port) : base(typeof(AppServerService))
         {
             ServiceEndpoint lvEndpoint = AddServiceEndpoint(typeof(IKSoTipseWCF), new NetTcpBinding(SecurityMode.None),
-                "net.tcp://" + valueA + ":" + valueB + "/" + typeof(IKSoTipseWCF).Name);
+                "net.tcp://" + host + ":" + port + "/" + typeof(IKSoTipseWCF).Name);
             KnownTypesSerializerBehavior.Apply(lvEndpoint.Contract);
         }
 
