@@ -34,7 +34,7 @@ namespace KSoTipseBD
         /// <summary>
         /// Text used for timeout and lost-connection errors where no retry is attempted.
         /// </summary>
-        private String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private String InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         /// <summary>
         /// A null result is returned as DBNull.Value so the COM caller receives a variant it can
         /// test instead of a null reference.
@@ -166,7 +166,7 @@ namespace KSoTipseBD
 
 				// Unlike the connection-loss clause, a timeout here is not retried; the caller
 				// gets the inactivity message.
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception e)
 			{
@@ -193,7 +193,7 @@ namespace KSoTipseBD
 			catch (TimeoutException e)
 			{
 
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception e)
 			{
@@ -219,7 +219,7 @@ namespace KSoTipseBD
 			catch (TimeoutException e)
 			{
 
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception e)
 			{
@@ -245,7 +245,7 @@ namespace KSoTipseBD
 			catch (TimeoutException e)
 			{
 
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception e)
 			{
@@ -274,7 +274,7 @@ namespace KSoTipseBD
 			catch (TimeoutException e)
 			{
 
-				throw new COMException(e.GetType().FullName + Message);
+				throw new COMException(e.GetType().FullName + InactivityMessage);
 			}
 			catch (Exception e)
 			{
@@ -404,11 +404,11 @@ namespace KSoTipseBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -428,11 +428,11 @@ namespace KSoTipseBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -452,11 +452,11 @@ namespace KSoTipseBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -479,11 +479,11 @@ namespace KSoTipseBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -505,11 +505,11 @@ namespace KSoTipseBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
@@ -530,11 +530,11 @@ namespace KSoTipseBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception e)
             {
