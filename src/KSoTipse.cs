@@ -94,7 +94,7 @@ namespace KSoTipseBD
 
             object[] lvParams;
             // A non-array value is wrapped into a single-element array, e.g. 5 gives [5].
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
                 lvParams = (object[])Params;
             else
             {
@@ -496,8 +496,7 @@ namespace KSoTipseBD
             try
             {
                 object[] lvDatos = (object[])pDataIN;
-                int lvResult = com.GenerarRMT(lvDatos);
-                return lvResult;
+                return com.GenerarRMT(lvDatos);
             }
             catch (FaultException e)
             {
