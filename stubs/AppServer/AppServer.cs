@@ -53,7 +53,6 @@ namespace KSoTipseBD.AppServer
     public class AppServerService : IKSoTipseWCF
     {
         private string user;
-        private object company;
 
         private AppServerHost Host
         {
@@ -122,7 +121,6 @@ namespace KSoTipseBD.AppServer
         public void AsignaEmpresa(object[] pDataIN)
         {
             Serve("AsignaEmpresa empresa " + pDataIN[0]);
-            company = pDataIN[0];
         }
 
         public void BuscarPathProgramaArreglo(object[] pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object[] pDataOUT)
